@@ -956,9 +956,8 @@ namespace HyperROM2XML
                 {
                     string name = Path.GetFileNameWithoutExtension(str7);
                     string description = string.Empty;
-                    // If a file has no entry in the table, the indexer returns null and ToString
-                    // throws. The catch below then leaves that file out of the XML.
-                    if (hashtable[name].ToString() != null)
+                    // A file with no entry in the table keeps the empty description.
+                    if (hashtable[name] != null)
                     {
                         description = this.fnGetDescription(hashtable[name].ToString());
                     }

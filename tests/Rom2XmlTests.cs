@@ -81,5 +81,21 @@ namespace HyperROM2XML.Tests
                 Assert.That(ui.Boxes, Is.Empty);
             }
         }
+
+        [Test]
+        public void IsMame_TakesDescriptionsFromListfull_AndKeepsUnlistedFiles()
+        {
+            string roms = this.Roms("pacman.zip", "galaga.zip", "notagame.zip");
+            using (FormDriver ui = new FormDriver())
+            {
+                ui.Control<CheckBox>("chkIsMAME").Checked = true;
+                ui.Control<TextBox>("txtROM2XMLMameEXE").Text = "/usr/games/mame";
+                string xml = this.Go(ui, roms, true);
+
+                Assert.That(Games(xml), Is.EqualTo(new[] { "galaga=Galaga", "notagame=", "pacman=Pac-Man" }));
+                Assert.That(ui.Boxes, Is.EqualTo(new[] { "Complete!: Successfully Wrote MAMEXML: " + xml }));
+                Assert.That(ui.Control<TabControl>("tabMain").Enabled, Is.True);
+            }
+        }
     }
 }
