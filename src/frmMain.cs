@@ -500,7 +500,7 @@ namespace HyperROM2XML
                 // The tab control is disabled until Copier_RunWorkerCompleted turns it back on, so
                 // the inputs cannot change during a copy.
                 this.fnChangeUI(true);
-                this.pbWork.Value = 5;
+                this.pbWork.Value = Math.Min(5, this.pbWork.Maximum);
                 this.fnSetupFileLists(this.txtXML2ROM_HyperSpinXML.Text, this.txtXML2ROM_SourceDirectory.Text, this.txtXML2ROM_TargetDirectory.Text);
                 // Must run after fnSetupFileLists, which fills strSourceFileList.
                 this.pbWork.Maximum = this.strSourceFileList.Split(separator).Length;
