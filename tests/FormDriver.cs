@@ -68,16 +68,13 @@ namespace HyperROM2XML.Tests
         {
             foreach (Form box in Application.OpenForms.Cast<Form>().ToList())
             {
-                if (box.GetType().Name != "MessageBoxForm" || box.Tag != null)
+                if (box.GetType().Name != "MessageBoxForm" || !box.IsHandleCreated || box.Tag != null)
                 {
                     continue;
                 }
-                box.Tag = this.Answer;
-                lock (this.Boxes)
-                {
-                    this.Boxes.Add(box.Text + ": " + box.GetType().GetField("msgbox_text", Members).GetValue(box));
-                }
                 DialogResult answer = this.Answer;
+                box.Tag = answer;
+                this.Boxes.Add(box.Text + ": " + box.GetType().GetField("msgbox_text", Members).GetValue(box));
                 box.BeginInvoke((MethodInvoker)delegate { box.DialogResult = answer; });
             }
         }
