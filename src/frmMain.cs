@@ -375,7 +375,8 @@ namespace HyperROM2XML
             this.mCopier.DoWork += new DoWorkEventHandler(this.Copier_DoWork);
             this.mCopier.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.Copier_RunWorkerCompleted);
             this.mCopier.WorkerSupportsCancellation = true;
-            // These delegates are invoked through BeginInvoke from the worker.
+            // The worker invokes OnChange through BeginInvoke, and OnError through Invoke so that
+            // it waits for the user's answer.
             this.OnChange += new frmMain.ProgressChanged(this.Copier_ProgressChanged);
             this.OnError += new frmMain.CopyError(this.Copier_Error);
         }
@@ -531,9 +532,9 @@ namespace HyperROM2XML
             StreamWriter writer = new StreamWriter(Application.StartupPath + @"\LastRun_Missing.log");
             this.intFiles = strArray.Length;
             this.intFilesCopied = 0;
-            // Any exception thrown for one file is swallowed so that the loop goes on. Such a file
-            // is not counted as copied, so it appears among the failures in the summary, but it is
-            // not written to the log.
+            // An exception thrown for one file is handed to Copier_Error on the UI thread, and the
+            // loop goes on only when the user answers OK. Such a file is not counted as copied, so
+            // it appears among the failures in the summary, but it is not written to the log.
             for (int index = 0; index < strArray.Length; index++)
             {
                 try
@@ -557,8 +558,14 @@ namespace HyperROM2XML
                         writer.WriteLine("Failed to Copy: \"" + this.strCurrentFile + "\"");
                     }
                 }
-                catch (Exception)
+                catch (Exception exception)
                 {
+                    UIError err = new UIError(exception, str2);
+                    this.Invoke(this.OnError, new object[] { err });
+                    if (err.result == DialogResult.Cancel)
+                    {
+                        break;
+                    }
                 }
             }
             MessageBox.Show("Files Copied: " + this.intFilesCopied + " / " + this.intFiles + "\nFailed to Copy " + (this.intFiles - this.intFilesCopied) + " Files\nSee \"LastRun_Missing.log\" for Information.", "Complete!", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -573,7 +580,7 @@ namespace HyperROM2XML
         /// </summary>
         private static bool fnIsInDirectory(string strPath, string strDirectory)
         {
-            string strBase = Path.GetFullPath(strDirectory).TrimEnd('\\', '/') + @"\";
+            string strBase = Path.GetFullPath(strDirectory).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             return Path.GetFullPath(strPath).StartsWith(strBase, StringComparison.OrdinalIgnoreCase);
         }
 
@@ -630,10 +637,9 @@ namespace HyperROM2XML
                 string str2 = string.Empty;
                 foreach (string str3 in strArray)
                 {
-                    // Only lines that begin exactly with this text count, so a game line with
-                    // leading whitespace is skipped. The name is the text between the first pair
-                    // of quotes.
-                    if (str3.StartsWith("<game name=\""))
+                    // Only lines that begin with this text after any leading whitespace count. The
+                    // name is the text between the first pair of quotes.
+                    if (str3.TrimStart().StartsWith("<game name=\""))
                     {
                         // For example, the line <game name="pacman"> with source "C:\Roms" and
                         // extension "zip" adds "C:\Roms\pacman.zip|".
