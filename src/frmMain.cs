@@ -415,7 +415,7 @@ namespace HyperROM2XML
             foreach (string filename in Directory.GetFiles(this.txtROM2XML_Directory.Text))
             {
                 string description = this.fnGetDescription(Path.GetFileNameWithoutExtension(filename));
-                str = str + "\n<game name=\"" + Path.GetFileNameWithoutExtension(filename) + "\" index=\"\" image=\"\">\n\t<description>" + description + "</description>\n\t<cloneof></cloneof>\n\t<crc></crc>\n\t<manufacturer></manufacturer>\n\t<year></year>\n\t<genre></genre>\n</game>";
+                str = str + "\n<game name=\"" + fnEscapeXML(Path.GetFileNameWithoutExtension(filename)) + "\" index=\"\" image=\"\">\n\t<description>" + fnEscapeXML(description) + "</description>\n\t<cloneof></cloneof>\n\t<crc></crc>\n\t<manufacturer></manufacturer>\n\t<year></year>\n\t<genre></genre>\n</game>";
             }
             str = str + "\n</menu>";
             try
@@ -431,6 +431,15 @@ namespace HyperROM2XML
             {
                 MessageBox.Show("Error:\n" + exception.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
+        }
+
+        /// <summary>
+        /// Escapes the characters that may not stand as they are in XML text or in a quoted
+        /// attribute, so a name such as "Tom & Jerry" keeps the database well formed.
+        /// </summary>
+        private static string fnEscapeXML(string str)
+        {
+            return str.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
         }
 
         /// <summary>
@@ -944,10 +953,9 @@ namespace HyperROM2XML
             char[] separator = new char[] { '\n' };
             foreach (string str2 in str.Split(separator))
             {
-                // The header line is skipped. Every other line is expected to be a name followed
-                // by a quoted description. A line with no quote makes the [1] index throw here,
-                // outside any try.
-                if (!str2.StartsWith("Name:") && (str2 != string.Empty))
+                // The header line is skipped, and so is any line with no quote, such as a
+                // warning. Every other line is a name followed by a quoted description.
+                if (!str2.StartsWith("Name:") && str2.Contains("\""))
                 {
                     string key = str2.Split(new char[] { '\"' })[0].Trim();
                     string str5 = str2.Split(new char[] { '\"' })[1].Trim();
@@ -967,7 +975,7 @@ namespace HyperROM2XML
                     {
                         description = this.fnGetDescription(hashtable[name].ToString());
                     }
-                    str6 = str6 + "\n<game name=\"" + name + "\" index=\"\" image=\"\">\n\t<description>" + description + "</description>\n\t<cloneof></cloneof>\n\t<crc></crc>\n\t<manufacturer></manufacturer>\n\t<year></year>\n\t<genre></genre>\n</game>";
+                    str6 = str6 + "\n<game name=\"" + fnEscapeXML(name) + "\" index=\"\" image=\"\">\n\t<description>" + fnEscapeXML(description) + "</description>\n\t<cloneof></cloneof>\n\t<crc></crc>\n\t<manufacturer></manufacturer>\n\t<year></year>\n\t<genre></genre>\n</game>";
                 }
                 catch
                 {

@@ -55,15 +55,15 @@ namespace HyperROM2XML.Tests
         [Test]
         public void Plain_WritesAGamePerFile_CuttingTagsOnlyWhenChecked()
         {
-            string roms = this.Roms("Pac-Man (USA) [!].nes", "Tetris (World).gb", "Zelda [b1].nes");
+            string roms = this.Roms("Pac-Man (USA) [!].nes", "Tetris (World).gb", "Tom & Jerry <b>.nes", "Zelda [b1].nes");
             using (FormDriver ui = new FormDriver())
             {
                 string xml = this.Go(ui, roms, true);
-                Assert.That(Games(xml), Is.EqualTo(new[] { "Pac-Man (USA) [!]=Pac-Man", "Tetris (World)=Tetris", "Zelda [b1]=Zelda" }));
+                Assert.That(Games(xml), Is.EqualTo(new[] { "Pac-Man (USA) [!]=Pac-Man", "Tetris (World)=Tetris", "Tom & Jerry <b>=Tom & Jerry <b>", "Zelda [b1]=Zelda" }));
                 Assert.That(ui.Boxes, Is.EqualTo(new[] { "Complete!: Successfully Wrote: " + xml }));
 
                 this.Go(ui, roms, false);
-                Assert.That(Games(xml), Is.EqualTo(new[] { "Pac-Man (USA) [!]=Pac-Man (USA) [!]", "Tetris (World)=Tetris (World)", "Zelda [b1]=Zelda [b1]" }));
+                Assert.That(Games(xml), Is.EqualTo(new[] { "Pac-Man (USA) [!]=Pac-Man (USA) [!]", "Tetris (World)=Tetris (World)", "Tom & Jerry <b>=Tom & Jerry <b>", "Zelda [b1]=Zelda [b1]" }));
             }
         }
 
@@ -85,16 +85,23 @@ namespace HyperROM2XML.Tests
         [Test]
         public void IsMame_TakesDescriptionsFromListfull_AndKeepsUnlistedFiles()
         {
-            string roms = this.Roms("pacman.zip", "galaga.zip", "notagame.zip");
-            using (FormDriver ui = new FormDriver())
+            string roms = this.Roms("pacman.zip", "galaga.zip", "pacnpal.zip", "notagame.zip");
+            // MAME as it is, then with a warning line before its list.
+            string warns = Path.Combine(this.dir, "mame-warns");
+            File.WriteAllText(warns, "#!/bin/sh\necho 'Warning: no roms folder'\nexec /usr/games/mame \"$@\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + warns).WaitForExit();
+            foreach (string mame in new[] { "/usr/games/mame", warns })
             {
-                ui.Control<CheckBox>("chkIsMAME").Checked = true;
-                ui.Control<TextBox>("txtROM2XMLMameEXE").Text = "/usr/games/mame";
-                string xml = this.Go(ui, roms, true);
+                using (FormDriver ui = new FormDriver())
+                {
+                    ui.Control<CheckBox>("chkIsMAME").Checked = true;
+                    ui.Control<TextBox>("txtROM2XMLMameEXE").Text = mame;
+                    string xml = this.Go(ui, roms, true);
 
-                Assert.That(Games(xml), Is.EqualTo(new[] { "galaga=Galaga", "notagame=", "pacman=Pac-Man" }));
-                Assert.That(ui.Boxes, Is.EqualTo(new[] { "Complete!: Successfully Wrote MAMEXML: " + xml }));
-                Assert.That(ui.Control<TabControl>("tabMain").Enabled, Is.True);
+                    Assert.That(Games(xml), Is.EqualTo(new[] { "galaga=Galaga", "notagame=", "pacman=Pac-Man", "pacnpal=Pac & Pal" }));
+                    Assert.That(ui.Boxes, Is.EqualTo(new[] { "Complete!: Successfully Wrote MAMEXML: " + xml }));
+                    Assert.That(ui.Control<TabControl>("tabMain").Enabled, Is.True);
+                }
             }
         }
     }
