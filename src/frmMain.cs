@@ -596,7 +596,7 @@ namespace HyperROM2XML
         private void Copier_ProgressChanged(UIProgress info)
         {
             this.pbWork.Value = info.intCurrentProgress;
-            this.lblCurrentFile.Text = this.strCurrentFile;
+            this.lblCurrentFile.Text = info.name;
         }
 
         private void Copier_Error(UIError err)
@@ -642,6 +642,7 @@ namespace HyperROM2XML
                 StreamReader reader = new StreamReader(strHyperSpinXML);
                 char[] separator = new char[] { '\n' };
                 string[] strArray = reader.ReadToEnd().Split(separator);
+                reader.Close();
                 string str = string.Empty;
                 string str2 = string.Empty;
                 foreach (string str3 in strArray)
@@ -859,6 +860,10 @@ namespace HyperROM2XML
             {
                 return null;
             }
+            finally
+            {
+                key.Close();
+            }
         }
 
         /// <summary>
@@ -871,6 +876,7 @@ namespace HyperROM2XML
                 RegistryKey baseRegistryKey = frmMain.baseRegistryKey;
                 RegistryKey key = baseRegistryKey.CreateSubKey(subKey);
                 key.SetValue(KeyName.ToUpper(), Value);
+                key.Close();
             }
             catch
             {
@@ -949,6 +955,7 @@ namespace HyperROM2XML
             // on a full output pipe while this method waits for it to exit.
             string str = standardOutput.ReadToEnd();
             process.WaitForExit();
+            process.Close();
             Hashtable hashtable = new Hashtable();
             char[] separator = new char[] { '\n' };
             foreach (string str2 in str.Split(separator))
