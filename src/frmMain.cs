@@ -22,14 +22,14 @@ namespace HyperROM2XML
         private SaveFileDialog sfdSave;
         private LinkLabel lnkHyperSpin;
         private TabControl tabMain;
-        private TabPage rabROMtoXML;
+        private TabPage tabROMtoXML;
         private TabPage tabXMLtoROM;
         private GroupBox groupBox5;
         private TextBox txtXML2ROM_TargetDirectory;
         private Button btnXML2ROM_TargetDirectory;
         private GroupBox groupBox3;
         private TextBox txtXML2ROM_HyperSpinXML;
-        private Button btntxtXML2ROM_HyperSpinXML;
+        private Button btnXML2ROM_HyperSpinXML;
         private GroupBox groupBox4;
         private TextBox txtXML2ROM_SourceDirectory;
         private Button btnXML2ROM_SourceDirectory;
@@ -80,7 +80,7 @@ namespace HyperROM2XML
             this.sfdSave = new SaveFileDialog();
             this.lnkHyperSpin = new LinkLabel();
             this.tabMain = new TabControl();
-            this.rabROMtoXML = new TabPage();
+            this.tabROMtoXML = new TabPage();
             this.chkROM2XML_RemoveTags = new CheckBox();
             this.btnROM2XML_Go = new Button();
             this.groupBox7 = new GroupBox();
@@ -98,7 +98,7 @@ namespace HyperROM2XML
             this.btnXML2ROM_TargetDirectory = new Button();
             this.groupBox3 = new GroupBox();
             this.txtXML2ROM_HyperSpinXML = new TextBox();
-            this.btntxtXML2ROM_HyperSpinXML = new Button();
+            this.btnXML2ROM_HyperSpinXML = new Button();
             this.groupBox4 = new GroupBox();
             this.txtXML2ROM_SourceDirectory = new TextBox();
             this.btnXML2ROM_SourceDirectory = new Button();
@@ -106,7 +106,7 @@ namespace HyperROM2XML
             this.groupBox1.SuspendLayout();
             this.groupBox2.SuspendLayout();
             this.tabMain.SuspendLayout();
-            this.rabROMtoXML.SuspendLayout();
+            this.tabROMtoXML.SuspendLayout();
             this.groupBox7.SuspendLayout();
             this.tabXMLtoROM.SuspendLayout();
             this.groupBox6.SuspendLayout();
@@ -161,26 +161,26 @@ namespace HyperROM2XML
             this.lnkHyperSpin.TabStop = true;
             this.lnkHyperSpin.Text = "Visit HyperSpin Homepage";
             this.lnkHyperSpin.LinkClicked += new LinkLabelLinkClickedEventHandler(this.lnkHyperSpin_LinkClicked);
-            this.tabMain.Controls.Add(this.rabROMtoXML);
+            this.tabMain.Controls.Add(this.tabROMtoXML);
             this.tabMain.Controls.Add(this.tabXMLtoROM);
             this.tabMain.Location = new System.Drawing.Point(5, 5);
             this.tabMain.Name = "tabMain";
             this.tabMain.SelectedIndex = 0;
             this.tabMain.Size = new System.Drawing.Size(0x179, 0xfd);
             this.tabMain.TabIndex = 9;
-            this.rabROMtoXML.Controls.Add(this.chkROM2XML_RemoveTags);
-            this.rabROMtoXML.Controls.Add(this.btnROM2XML_Go);
-            this.rabROMtoXML.Controls.Add(this.groupBox7);
-            this.rabROMtoXML.Controls.Add(this.chkIsMAME);
-            this.rabROMtoXML.Controls.Add(this.groupBox1);
-            this.rabROMtoXML.Controls.Add(this.groupBox2);
-            this.rabROMtoXML.Location = new System.Drawing.Point(4, 0x16);
-            this.rabROMtoXML.Name = "rabROMtoXML";
-            this.rabROMtoXML.Padding = new Padding(3);
-            this.rabROMtoXML.Size = new System.Drawing.Size(0x171, 0xe3);
-            this.rabROMtoXML.TabIndex = 0;
-            this.rabROMtoXML.Text = "ROM2XML";
-            this.rabROMtoXML.UseVisualStyleBackColor = true;
+            this.tabROMtoXML.Controls.Add(this.chkROM2XML_RemoveTags);
+            this.tabROMtoXML.Controls.Add(this.btnROM2XML_Go);
+            this.tabROMtoXML.Controls.Add(this.groupBox7);
+            this.tabROMtoXML.Controls.Add(this.chkIsMAME);
+            this.tabROMtoXML.Controls.Add(this.groupBox1);
+            this.tabROMtoXML.Controls.Add(this.groupBox2);
+            this.tabROMtoXML.Location = new System.Drawing.Point(4, 0x16);
+            this.tabROMtoXML.Name = "tabROMtoXML";
+            this.tabROMtoXML.Padding = new Padding(3);
+            this.tabROMtoXML.Size = new System.Drawing.Size(0x171, 0xe3);
+            this.tabROMtoXML.TabIndex = 0;
+            this.tabROMtoXML.Text = "ROM2XML";
+            this.tabROMtoXML.UseVisualStyleBackColor = true;
             this.chkROM2XML_RemoveTags.AutoSize = true;
             this.chkROM2XML_RemoveTags.Checked = true;
             this.chkROM2XML_RemoveTags.CheckState = CheckState.Checked;
@@ -289,7 +289,7 @@ namespace HyperROM2XML
             this.btnXML2ROM_TargetDirectory.UseVisualStyleBackColor = true;
             this.btnXML2ROM_TargetDirectory.Click += new EventHandler(this.btnXML2ROM_TargetDirectory_Click);
             this.groupBox3.Controls.Add(this.txtXML2ROM_HyperSpinXML);
-            this.groupBox3.Controls.Add(this.btntxtXML2ROM_HyperSpinXML);
+            this.groupBox3.Controls.Add(this.btnXML2ROM_HyperSpinXML);
             this.groupBox3.Location = new System.Drawing.Point(6, 6);
             this.groupBox3.Name = "groupBox3";
             this.groupBox3.Size = new System.Drawing.Size(0x11d, 50);
@@ -300,13 +300,13 @@ namespace HyperROM2XML
             this.txtXML2ROM_HyperSpinXML.Name = "txtXML2ROM_HyperSpinXML";
             this.txtXML2ROM_HyperSpinXML.Size = new System.Drawing.Size(0xec, 20);
             this.txtXML2ROM_HyperSpinXML.TabIndex = 0;
-            this.btntxtXML2ROM_HyperSpinXML.Location = new System.Drawing.Point(0xf8, 0x11);
-            this.btntxtXML2ROM_HyperSpinXML.Name = "btntxtXML2ROM_HyperSpinXML";
-            this.btntxtXML2ROM_HyperSpinXML.Size = new System.Drawing.Size(0x1a, 0x17);
-            this.btntxtXML2ROM_HyperSpinXML.TabIndex = 2;
-            this.btntxtXML2ROM_HyperSpinXML.Text = "...";
-            this.btntxtXML2ROM_HyperSpinXML.UseVisualStyleBackColor = true;
-            this.btntxtXML2ROM_HyperSpinXML.Click += new EventHandler(this.btntxtXML2ROM_HyperSpinXML_Click);
+            this.btnXML2ROM_HyperSpinXML.Location = new System.Drawing.Point(0xf8, 0x11);
+            this.btnXML2ROM_HyperSpinXML.Name = "btnXML2ROM_HyperSpinXML";
+            this.btnXML2ROM_HyperSpinXML.Size = new System.Drawing.Size(0x1a, 0x17);
+            this.btnXML2ROM_HyperSpinXML.TabIndex = 2;
+            this.btnXML2ROM_HyperSpinXML.Text = "...";
+            this.btnXML2ROM_HyperSpinXML.UseVisualStyleBackColor = true;
+            this.btnXML2ROM_HyperSpinXML.Click += new EventHandler(this.btnXML2ROM_HyperSpinXML_Click);
             this.groupBox4.Controls.Add(this.txtXML2ROM_SourceDirectory);
             this.groupBox4.Controls.Add(this.btnXML2ROM_SourceDirectory);
             this.groupBox4.Location = new System.Drawing.Point(6, 0x3e);
@@ -345,8 +345,8 @@ namespace HyperROM2XML
             this.groupBox2.ResumeLayout(false);
             this.groupBox2.PerformLayout();
             this.tabMain.ResumeLayout(false);
-            this.rabROMtoXML.ResumeLayout(false);
-            this.rabROMtoXML.PerformLayout();
+            this.tabROMtoXML.ResumeLayout(false);
+            this.tabROMtoXML.PerformLayout();
             this.groupBox7.ResumeLayout(false);
             this.groupBox7.PerformLayout();
             this.tabXMLtoROM.ResumeLayout(false);
@@ -464,7 +464,7 @@ namespace HyperROM2XML
             Process.Start(@"http://www.hyperspin-fe.com/");
         }
 
-        private void btntxtXML2ROM_HyperSpinXML_Click(object sender, EventArgs e)
+        private void btnXML2ROM_HyperSpinXML_Click(object sender, EventArgs e)
         {
             this.ofdLoad.Filter = "HyperSpin XML Database Files|*.xml";
             if (this.txtXML2ROM_HyperSpinXML.Text != string.Empty)
