@@ -449,12 +449,10 @@ namespace HyperROM2XML
         /// </summary>
         private string fnGetDescription(string strFilename)
         {
-            char[] separator = new char[] { '[' };
-            char[] chArray2 = new char[] { '(' };
             if (this.chkROM2XML_RemoveTags.CheckState == CheckState.Checked)
             {
-                strFilename = strFilename.Split(separator)[0].Trim();
-                strFilename = strFilename.Split(chArray2)[0].Trim();
+                strFilename = strFilename.Split('[')[0].Trim();
+                strFilename = strFilename.Split('(')[0].Trim();
             }
             return strFilename;
         }
@@ -950,49 +948,47 @@ namespace HyperROM2XML
             process.StartInfo.UseShellExecute = false;
             process.StartInfo.CreateNoWindow = true;
             process.Start();
-            StreamReader standardOutput = process.StandardOutput;
             // All output is read before WaitForExit. If the wait came first, the child could block
             // on a full output pipe while this method waits for it to exit.
-            string str = standardOutput.ReadToEnd();
+            string strOutput = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             process.Close();
             Hashtable hashtable = new Hashtable();
-            char[] separator = new char[] { '\n' };
-            foreach (string str2 in str.Split(separator))
+            foreach (string strLine in strOutput.Split('\n'))
             {
                 // The header line is skipped, and so is any line with no quote, such as a
                 // warning. Every other line is a name followed by a quoted description.
-                if (!str2.StartsWith("Name:") && str2.Contains("\""))
+                if (!strLine.StartsWith("Name:") && strLine.Contains("\""))
                 {
-                    string key = str2.Split(new char[] { '\"' })[0].Trim();
-                    string str5 = str2.Split(new char[] { '\"' })[1].Trim();
+                    string key = strLine.Split('"')[0].Trim();
+                    string strDescription = strLine.Split('"')[1].Trim();
                     // Hashtable.Add throws if the same name appears twice.
-                    hashtable.Add(key, str5);
+                    hashtable.Add(key, strDescription);
                 }
             }
-            string str6 = "<?xml version=\"1.0\"?>\n<menu>";
-            foreach (string str7 in Directory.GetFiles(this.txtROM2XML_Directory.Text))
+            string strXML = "<?xml version=\"1.0\"?>\n<menu>";
+            foreach (string strFile in Directory.GetFiles(this.txtROM2XML_Directory.Text))
             {
                 try
                 {
-                    string name = Path.GetFileNameWithoutExtension(str7);
+                    string name = Path.GetFileNameWithoutExtension(strFile);
                     string description = string.Empty;
                     // A file with no entry in the table keeps the empty description.
                     if (hashtable[name] != null)
                     {
                         description = this.fnGetDescription(hashtable[name].ToString());
                     }
-                    str6 = str6 + "\n<game name=\"" + fnEscapeXML(name) + "\" index=\"\" image=\"\">\n\t<description>" + fnEscapeXML(description) + "</description>\n\t<cloneof></cloneof>\n\t<crc></crc>\n\t<manufacturer></manufacturer>\n\t<year></year>\n\t<genre></genre>\n</game>";
+                    strXML = strXML + "\n<game name=\"" + fnEscapeXML(name) + "\" index=\"\" image=\"\">\n\t<description>" + fnEscapeXML(description) + "</description>\n\t<cloneof></cloneof>\n\t<crc></crc>\n\t<manufacturer></manufacturer>\n\t<year></year>\n\t<genre></genre>\n</game>";
                 }
                 catch
                 {
                 }
             }
-            str6 = str6 + "\n</menu>";
+            strXML = strXML + "\n</menu>";
             try
             {
                 StreamWriter writer = new StreamWriter(this.txtROM2XML_XMLFile.Text);
-                writer.Write(str6);
+                writer.Write(strXML);
                 writer.Close();
                 MessageBox.Show("Successfully Wrote MAMEXML: " + this.txtROM2XML_XMLFile.Text, "Complete!", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
