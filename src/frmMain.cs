@@ -502,8 +502,7 @@ namespace HyperROM2XML
         /// </summary>
         private void btnXML2ROM_Go_Click(object sender, EventArgs e)
         {
-            char[] separator = new char[] { '|' };
-            if (((((this.txtXML2ROM_HyperSpinXML.Text != string.Empty) && (this.txtXML2ROM_SourceDirectory.Text != string.Empty)) && ((this.txtXML2ROM_TargetDirectory.Text != string.Empty) && (this.txtFileExt.Text != string.Empty))) && File.Exists(this.txtXML2ROM_HyperSpinXML.Text)) && (Directory.Exists(this.txtXML2ROM_SourceDirectory.Text) && Directory.Exists(this.txtXML2ROM_TargetDirectory.Text)))
+            if ((this.txtXML2ROM_HyperSpinXML.Text != string.Empty) && (this.txtXML2ROM_SourceDirectory.Text != string.Empty) && (this.txtXML2ROM_TargetDirectory.Text != string.Empty) && (this.txtFileExt.Text != string.Empty) && File.Exists(this.txtXML2ROM_HyperSpinXML.Text) && Directory.Exists(this.txtXML2ROM_SourceDirectory.Text) && Directory.Exists(this.txtXML2ROM_TargetDirectory.Text))
             {
                 // The tab control is disabled until Copier_RunWorkerCompleted turns it back on, so
                 // the inputs cannot change during a copy.
@@ -511,7 +510,7 @@ namespace HyperROM2XML
                 this.pbWork.Value = Math.Min(5, this.pbWork.Maximum);
                 this.fnSetupFileLists(this.txtXML2ROM_HyperSpinXML.Text, this.txtXML2ROM_SourceDirectory.Text, this.txtXML2ROM_TargetDirectory.Text);
                 // Must run after fnSetupFileLists, which fills strSourceFileList.
-                this.pbWork.Maximum = this.strSourceFileList.Split(separator).Length;
+                this.pbWork.Maximum = this.strSourceFileList.Split('|').Length;
                 this.mCopier.RunWorkerAsync();
             }
         }
@@ -525,39 +524,37 @@ namespace HyperROM2XML
         /// </summary>
         private void Copier_DoWork(object sender, DoWorkEventArgs e)
         {
-            char[] separator = new char[] { '|' };
-            char[] chArray2 = new char[] { '|' };
-            string[] strArray = this.strSourceFileList.Split(separator);
-            string[] strArray2 = this.strTargetFileList.Split(chArray2);
-            string str2 = string.Empty;
-            string str4 = string.Empty;
+            string[] strSourceFiles = this.strSourceFileList.Split('|');
+            string[] strTargetFiles = this.strTargetFileList.Split('|');
+            string strSourceFile = string.Empty;
+            string strTargetFile = string.Empty;
             // The log is recreated on each run, so it only lists the files missing from this run.
             if (File.Exists(Application.StartupPath + @"\LastRun_Missing.log"))
             {
                 File.Delete(Application.StartupPath + @"\LastRun_Missing.log");
             }
             StreamWriter writer = new StreamWriter(Application.StartupPath + @"\LastRun_Missing.log");
-            this.intFiles = strArray.Length;
+            this.intFiles = strSourceFiles.Length;
             this.intFilesCopied = 0;
             // An exception thrown for one file is handed to Copier_Error on the UI thread, and the
             // loop goes on only when the user answers OK. Such a file is not counted as copied, so
             // it appears among the failures in the summary, but it is not written to the log.
-            for (int index = 0; index < strArray.Length; index++)
+            for (int index = 0; index < strSourceFiles.Length; index++)
             {
                 try
                 {
-                    this.strCurrentFile = this.StripHTML(Path.GetFileName(strArray[index]));
-                    str2 = this.StripHTML(strArray[index]);
-                    str4 = this.StripHTML(strArray2[index]);
+                    this.strCurrentFile = this.StripHTML(Path.GetFileName(strSourceFiles[index]));
+                    strSourceFile = this.StripHTML(strSourceFiles[index]);
+                    strTargetFile = this.StripHTML(strTargetFiles[index]);
                     // index is used as the progress bar value. Maximum was set to the list length
                     // in btnXML2ROM_Go_Click, so the value stays in range.
-                    this.BeginInvoke(this.OnChange, new object[] { new UIProgress(this.strCurrentFile, index, str2.Length) });
+                    this.BeginInvoke(this.OnChange, new object[] { new UIProgress(this.strCurrentFile, index, strSourceFile.Length) });
                     // Both ends must resolve inside the chosen folders, so a name containing ".."
                     // or an absolute path is logged rather than copied.
-                    if (File.Exists(str2) && fnIsInDirectory(str2, this.strSourceDirectory) && fnIsInDirectory(str4, this.strTargetDirectory))
+                    if (File.Exists(strSourceFile) && fnIsInDirectory(strSourceFile, this.strSourceDirectory) && fnIsInDirectory(strTargetFile, this.strTargetDirectory))
                     {
                         // An existing file in the target is overwritten.
-                        File.Copy(str2, str4, true);
+                        File.Copy(strSourceFile, strTargetFile, true);
                         this.intFilesCopied++;
                     }
                     else
@@ -567,7 +564,7 @@ namespace HyperROM2XML
                 }
                 catch (Exception exception)
                 {
-                    UIError err = new UIError(exception, str2);
+                    UIError err = new UIError(exception, strSourceFile);
                     this.Invoke(this.OnError, new object[] { err });
                     if (err.result == DialogResult.Cancel)
                     {
@@ -633,38 +630,30 @@ namespace HyperROM2XML
         /// </summary>
         private void fnSetupFileLists(string strHyperSpinXML, string inSourceDirectory, string inTargetDirectory)
         {
-            checked
+            this.strSourceDirectory = inSourceDirectory;
+            this.strTargetDirectory = inTargetDirectory;
+            StreamReader reader = new StreamReader(strHyperSpinXML);
+            string[] strLines = reader.ReadToEnd().Split('\n');
+            reader.Close();
+            string strSourceList = string.Empty;
+            string strTargetList = string.Empty;
+            foreach (string strLine in strLines)
             {
-                this.strSourceDirectory = inSourceDirectory;
-                this.strTargetDirectory = inTargetDirectory;
-                StreamReader reader = new StreamReader(strHyperSpinXML);
-                char[] separator = new char[] { '\n' };
-                string[] strArray = reader.ReadToEnd().Split(separator);
-                reader.Close();
-                string str = string.Empty;
-                string str2 = string.Empty;
-                foreach (string str3 in strArray)
+                // Only lines that begin with this text after any leading whitespace count. The
+                // name is the text between the first pair of quotes.
+                if (strLine.TrimStart().StartsWith("<game name=\""))
                 {
-                    // Only lines that begin with this text after any leading whitespace count. The
-                    // name is the text between the first pair of quotes.
-                    if (str3.TrimStart().StartsWith("<game name=\""))
-                    {
-                        // For example, the line <game name="pacman"> with source "C:\Roms" and
-                        // extension "zip" adds "C:\Roms\pacman.zip|".
-                        string[] textArray1 = new string[] { str, inSourceDirectory, @"\", str3.Split(new char[] { '\"' })[1], ".", this.txtFileExt.Text, "|" };
-                        str = string.Concat(textArray1);
-                        string[] textArray2 = new string[] { str2, inTargetDirectory, @"\", str3.Split(new char[] { '\"' })[1], ".", this.txtFileExt.Text, "|" };
-                        str2 = string.Concat(textArray2);
-                    }
+                    // For example, the line <game name="pacman"> with source "C:\Roms" and
+                    // extension "zip" adds "C:\Roms\pacman.zip|".
+                    strSourceList = strSourceList + inSourceDirectory + @"\" + strLine.Split('"')[1] + "." + this.txtFileExt.Text + "|";
+                    strTargetList = strTargetList + inTargetDirectory + @"\" + strLine.Split('"')[1] + "." + this.txtFileExt.Text + "|";
                 }
-                char[] chArray2 = new char[] { '|' };
-                // The trailing separator is trimmed so that Split does not produce an empty last
-                // entry. If there are no game lines, the list is empty, and Split still returns
-                // one empty entry.
-                this.strSourceFileList = str.TrimEnd(chArray2);
-                char[] chArray3 = new char[] { '|' };
-                this.strTargetFileList = str2.TrimEnd(chArray3);
             }
+            // The trailing separator is trimmed so that Split does not produce an empty last
+            // entry. If there are no game lines, the list is empty, and Split still returns
+            // one empty entry.
+            this.strSourceFileList = strSourceList.TrimEnd('|');
+            this.strTargetFileList = strTargetList.TrimEnd('|');
         }
 
         /// <summary>
@@ -1026,7 +1015,7 @@ namespace HyperROM2XML
         }
 
         /// <summary>
-        /// The progress handler reads only intCurrentProgress.
+        /// The progress handler reads name and intCurrentProgress. Nothing reads the total.
         /// </summary>
         private class UIProgress
         {
