@@ -731,14 +731,14 @@ namespace HyperROM2XML
             // Each pass replaces runs one character longer than the pass before. This leaves at
             // most two carriage returns and four tabs in a row. For example, six "\r" in a row end
             // up as "\r\r".
-            string str2 = "\r\r\r";
-            string str3 = "\t\t\t\t\t";
-            for (int num = 0; num < input.Length; num++)
+            string strReturns = "\r\r\r";
+            string strTabs = "\t\t\t\t\t";
+            for (int i = 0; i < input.Length; i++)
             {
-                input = input.Replace(str2, "\r\r");
-                input = input.Replace(str3, "\t\t\t\t");
-                str2 = str2 + "\r";
-                str3 = str3 + "\t";
+                input = input.Replace(strReturns, "\r\r");
+                input = input.Replace(strTabs, "\t\t\t\t");
+                strReturns = strReturns + "\r";
+                strTabs = strTabs + "\t";
             }
             return input;
         }
@@ -833,7 +833,6 @@ namespace HyperROM2XML
         /// </summary>
         public static string ReadRegKey(string KeyName)
         {
-            RegistryKey baseRegistryKey = frmMain.baseRegistryKey;
             RegistryKey key = baseRegistryKey.OpenSubKey(subKey);
             if (key == null)
             {
@@ -860,7 +859,6 @@ namespace HyperROM2XML
         {
             try
             {
-                RegistryKey baseRegistryKey = frmMain.baseRegistryKey;
                 RegistryKey key = baseRegistryKey.CreateSubKey(subKey);
                 key.SetValue(KeyName.ToUpper(), Value);
                 key.Close();
